@@ -27,6 +27,29 @@ namespace DoIGotDaBeat
             m_windowState = new PersistWindowState(this, "Software\\ElviRix\\Do I Got Da Beat\\WindowState");
         }
 
+        private void mainWindow_Loaded(object sender, RoutedEventArgs e)
+        {
+            timer_Playing.Tick += timer_Playing_Tick;
+            timer_Playing.Interval = TimeSpan.FromSeconds(0.25);
+            timer_Playing.Start();
+            timer_VolOnOff.Tick += timer_VolOnOff_Tick;
+            timer_RampVol.Tick += timer_RampVol_Tick;
+            timer_RampVol.Interval = TimeSpan.FromSeconds(0.1);
+            m_MediaPlayer.PlayStateChange += MediaPlayerStateChange;
+
+            // upper values first: a lower value is never held back by an upper value still to be read
+            slider_VolumeOn.UpperValue = double.Parse(GetSetting("Volume On Maximum", "20"));
+            slider_VolumeOn.LowerValue = double.Parse(GetSetting("Volume On Minimum", "10"));
+            slider_VolumeOff.UpperValue = double.Parse(GetSetting("Volume Off Maximum", "5"));
+            slider_VolumeOff.LowerValue = double.Parse(GetSetting("Volume Off Minimum", "2"));
+            textBox_Folder.Text = GetSetting("Music Folder", "");
+        }
+
+        private string GetSetting(string strName, string strDefault)
+        {
+            return Registry.GetValue("HKEY_CURRENT_USER\\Software\\ElviRix\\Do I Got Da Beat", strName, strDefault) as string ?? strDefault;
+        }
+
         private void mainWindow_Closing(object sender, CancelEventArgs e)
         {
             button_Stop_Click(null, null);
