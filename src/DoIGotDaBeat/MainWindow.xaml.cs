@@ -65,6 +65,29 @@ namespace DoIGotDaBeat
                     Application.Current.MainWindow.DragMove();
         }
 
+        private void Thumb_DragDelta(object sender, DragDeltaEventArgs e)
+        {
+            //resize the window by the edge that the thumb lies on, never below a size of zero
+            Thumb thumb = (Thumb)sender;
+            if (thumb.HorizontalAlignment == HorizontalAlignment.Left)
+            {
+                double nChange = Math.Min(e.HorizontalChange, Width);
+                Left += nChange;
+                Width -= nChange;
+            }
+            else if (thumb.HorizontalAlignment == HorizontalAlignment.Right)
+                Width = Math.Max(Width + e.HorizontalChange, 0);
+
+            if (thumb.VerticalAlignment == VerticalAlignment.Top)
+            {
+                double nChange = Math.Min(e.VerticalChange, Height);
+                Top += nChange;
+                Height -= nChange;
+            }
+            else if (thumb.VerticalAlignment == VerticalAlignment.Bottom)
+                Height = Math.Max(Height + e.VerticalChange, 0);
+        }
+
         private void button_Information_Click(object sender, RoutedEventArgs e)
         {
             new AboutWindow() { Owner = this }.ShowDialog();
