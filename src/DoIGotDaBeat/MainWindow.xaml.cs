@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -316,10 +317,10 @@ namespace DoIGotDaBeat
             Registry.SetValue("HKEY_CURRENT_USER\\Software\\ElviRix\\Do I Got Da Beat", "Music Folder", strFolderPath);
 
             listBox_Music.Items.Clear();
-            string[] files = Directory.GetFiles(strFolderPath, "*.mp3", SearchOption.AllDirectories);
+            List<string> files = GetMp3Files(strFolderPath);
             foreach (string f in files)
             {
-                string shortFile = f.Substring(strFolderPath.Length + 1);
+                string shortFile = f.Substring(strFolderPath.TrimEnd('\\').Length + 1);
                 listBox_Music.Items.Add(shortFile);
             }
 
@@ -329,6 +330,22 @@ namespace DoIGotDaBeat
 
             listBox_Music.SelectedItem = strCurrentSong;
             listBox_Music.ScrollIntoView(listBox_Music.SelectedItem);
+        }
+
+        private static List<string> GetMp3Files(string strFolderPath)
+        {
+            //the folder's MP3 files, then those of each subfolder in turn, skipping folders that the user may not read
+            List<string> files = new List<string>();
+            try
+            {
+                files.AddRange(Directory.GetFiles(strFolderPath, "*.mp3"));
+                foreach (string strSubFolder in Directory.GetDirectories(strFolderPath))
+                    files.AddRange(GetMp3Files(strSubFolder));
+            }
+            catch (UnauthorizedAccessException)
+            {
+            }
+            return files;
         }
     }
 }
