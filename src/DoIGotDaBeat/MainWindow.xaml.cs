@@ -187,8 +187,8 @@ namespace DoIGotDaBeat
         {
             double nElapsed = Slider_CurrentTime.Value;
             double nRemaining = Slider_CurrentTime.Maximum - nElapsed;
-            TextBox_ElapsedTime.Content = Seconds2String(nElapsed);
-            TextBox_RemainingTime.Content = "-" + Seconds2String(nRemaining);
+            label_ElapsedTime.Content = Seconds2String(nElapsed);
+            label_RemainingTime.Content = "-" + Seconds2String(nRemaining);
         }
 
         private string Seconds2String(double nSecs)
