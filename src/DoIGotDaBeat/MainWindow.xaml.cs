@@ -200,7 +200,7 @@ namespace DoIGotDaBeat
                 nSecs -= 60.0;
                 ++nMins;
             }
-            return (nMins).ToString("00") + ":" + (nSecs).ToString("00");
+            return nMins.ToString("00") + ":" + nSecs.ToString("00");
         }
 
         private void slider_VolumeOn_MouseMove(object sender, MouseEventArgs e)
